@@ -40,7 +40,7 @@ public static class Host
 	}
 
 	/// <summary>One command: tap NAME [FRACTION], hold NAME SECONDS, drag NAME DX [SECONDS],
-	/// key AXIS VALUE SECONDS, button NAME, wait SECONDS. A NAME may be PARENT/NAME.</summary>
+	/// key AXIS VALUE SECONDS, button NAME, wait SECONDS. A NAME may be a path: PARENT/NAME.</summary>
 	public static bool Run(string line)
 	{
 		string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -79,13 +79,20 @@ public static class Host
 		return true;
 	}
 
-	/// <summary>The active object of that name, one with a collider first.</summary>
+	/// <summary>The active object at the end of that path of names, one with a collider first.</summary>
 	public static GameObject Find(string path)
 	{
 		string[] parts = path.Split('/');
-		return Resources.FindObjectsOfTypeAll<GameObject>()
-			.Where(o => o.activeInHierarchy && o.name == parts[parts.Length - 1] && (parts.Length == 1 || (o.transform.parent && o.transform.parent.name == parts[0])))
+		return Resources.FindObjectsOfTypeAll<GameObject>().Where(o => o.activeInHierarchy && Matches(o.transform, parts))
 			.OrderBy(o => o.GetComponent<Collider2D>() ? 0 : 1).FirstOrDefault();
+	}
+
+	static bool Matches(Transform t, string[] parts)
+	{
+		for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+			if (!t || t.name != parts[i])
+				return false;
+		return true;
 	}
 
 	/// <summary>Presses the mouse at that fraction across the object's collider, seen through the

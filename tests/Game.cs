@@ -34,9 +34,10 @@ public static class Game
 	/// <summary>A fresh start on new PlayerPrefs, with these coins.</summary>
 	public static void Start(int coins = 0)
 	{
+		Player.Quit();
 		PlayerPrefs.Path = Path.GetTempFileName();
 		File.WriteAllText(PlayerPrefs.Path, "{}");
-		Restart();
+		Boot();
 		if (coins > 0)
 		{
 			Shared.TotalCoins = coins;
@@ -48,6 +49,11 @@ public static class Game
 	public static void Restart()
 	{
 		Player.Quit();
+		Boot();
+	}
+
+	static void Boot()
+	{
 		// The game's statics go back to their values at start, as in a new process.
 		for (int i = 0; i < Statics.Length; i++)
 			Statics[i].SetValue(null, StartValues[i]);
