@@ -394,8 +394,8 @@ public class Car : MonoBehaviour
 						BackFlipTime = Time.time;
 						Shared.Instance.BackFlip.GetComponent<TextMesh>().text = "Back Flip\n+" + Shared.Instance.CoinsPerFlip.ToString("n0");
 						Shared.Instance.BackFlip.gameObject.SetActive(true);
-						Shared.CoinsThisRace += 500;
-						Shared.TotalCoins += 500;
+						Shared.CoinsThisRace += Shared.Instance.CoinsPerFlip;
+						Shared.TotalCoins += Shared.Instance.CoinsPerFlip;
 						Shared.Instance.PlayCamera();
 					}
 				}

@@ -678,7 +678,7 @@ public class Shared : MonoBehaviour {
 		}
 
 		if (Car != null) {
-			Destroy(Car);
+			Destroy(Car.gameObject);
 		}
 		
 		Car = (Car)Instantiate(Cars[vehicleIndex]);
@@ -872,12 +872,12 @@ public class Shared : MonoBehaviour {
 		}
 
 		if (Car != null) {
-			Destroy(Car);
+			Destroy(Car.gameObject);
 			Car = null;
 		}
 		
 		if (CarReplay != null) {
-			Destroy(CarReplay);
+			Destroy(CarReplay.gameObject);
 			CarReplay = null;
 		}
 		
@@ -1451,7 +1451,7 @@ public class Shared : MonoBehaviour {
 	
 	void AddReplayCarAndStartRace(MemoryStream ms) {
 		if (CarReplay != null) {
-			Destroy(CarReplay);
+			Destroy(CarReplay.gameObject);
 			CarReplay = null;
 		}
 		if (ms != null) {
@@ -1487,7 +1487,7 @@ public class Shared : MonoBehaviour {
 				DontDestroyOnLoad(CarReplay);
 			} catch {
 				if (CarReplay != null) {
-					Destroy(CarReplay);
+					Destroy(CarReplay.gameObject);
 					CarReplay = null;
 				}
 			}
