@@ -9,7 +9,7 @@ public static class Scenes
 	public static readonly int[] VehiclePrices = { 0, 20000, 50000 };
 	public static readonly string[] Tracks = { "Countryside", "Desert" };
 	public static readonly int[] TrackPrices = { 0, 10000 };
-	public const int TimeModePrice = 25000;
+	public const int TimeModePrice = 5000;
 	public static readonly int[] CoinPacks = { 200000, 500000, 750000, 1200000 };
 	const float Spacing = 6f;
 
@@ -176,6 +176,7 @@ public static class Scenes
 			SelectUpgradesItem item = bars[i].AddComponent<SelectUpgradesItem>();
 			item.Thumb = Make("Thumb", bars[i].transform).transform;
 			item.LevelText = Text("LevelText", bars[i].transform, 9, 0);
+			item.SetLevel(0);
 		}
 		shared.EngineUpgrade = bars[0];
 		shared.SuspensionUpgrade = bars[1];

@@ -62,13 +62,13 @@ public class MenuTests
 	[Fact]
 	public void TimedPathUnlocksTheModeAndShowsBestTimes()
 	{
-		Game.Start(30000);
+		Game.Start(10000);
 		SecurePlayerPrefs.SetFloat("BestTime0", 40.5f);
 		SecurePlayerPrefs.SetFloat("BestTime0v0", 41.25f);
 		Game.Run("tap Time");
 		Assert.True(Game.Active("Buy") && !Game.Active("Next"));
 		Game.Run("tap Buy");
-		Assert.Equal(30000 - Scenes.TimeModePrice, Shared.TotalCoins);
+		Assert.Equal(10000 - Scenes.TimeModePrice, Shared.TotalCoins);
 		Assert.True(Game.Active("Next"));
 		Game.Run("tap Next");
 		Assert.True(Game.Active("SelectTrack"));
