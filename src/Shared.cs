@@ -1433,6 +1433,7 @@ public class Shared : MonoBehaviour {
 				ms = null;
 			}
 		}
+		yield return null;
 		NextBtnCoroutine = null;
 		AddReplayCarAndStartRace(ms);
 	}

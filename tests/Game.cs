@@ -14,7 +14,7 @@ using Xunit;
 /// PlayerPrefs file of each test's own.</summary>
 public static class Game
 {
-	public static readonly GameServer Server = new GameServer();
+	public static GameServer Server = new GameServer();
 	public static readonly int Port;
 	static readonly FieldInfo[] Statics = typeof(Shared).Assembly.GetTypes().Append(typeof(BannerView))
 		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -29,6 +29,15 @@ public static class Game
 		probe.Stop();
 		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
 		Server.Start(Port);
+	}
+
+	/// <summary>A server stand-in with no records, on the same port.</summary>
+	public static GameServer NewServer(string sale = "no")
+	{
+		Server.Stop();
+		Server = new GameServer { Sale = sale };
+		Server.Start(Port);
+		return Server;
 	}
 
 	/// <summary>A fresh start on new PlayerPrefs, with these coins.</summary>
