@@ -117,7 +117,7 @@ public static class Host
 		Input.SetButton("mouse 0", true);
 		for (int i = 0; i < frames; i++)
 		{
-			Input.mousePosition = camera.WorldToScreenPoint(point + new Vector3(dx * i / frames, 0));
+			Input.mousePosition = camera.WorldToScreenPoint(point + new Vector3(frames > 1 ? dx * i / (frames - 1) : 0, 0));
 			Player.Step();
 		}
 		Input.mousePosition = camera.WorldToScreenPoint(point + new Vector3(dx, 0));

@@ -304,6 +304,7 @@ public static class Scenes
 		shared.TimeIcon2 = Make("TimeIcon2", topRight, -6, -1);
 		shared.DistanceText = Text("DistanceText", topRight, -4, -1);
 		shared.CoinsText = Text("CoinsText", topRight, -4, -2);
+		Button("Options", topRight, -1, -4);
 		Transform topCenter = Corner("TopCenter", DockToScreen.Corners.TopCenter);
 		shared.FuelPump = Add<SpriteRenderer>("FuelPump", topCenter, -2, -1);
 		Add<FuelDisplay>("FuelBar", topCenter, 0, -1).gameObject.AddComponent<SpriteRenderer>();
