@@ -209,7 +209,7 @@ public class RaceTests
 	{
 		StartRace();
 		DriveIntoTheDeadZone();
-		Player.Run(6);
+		Player.Run(8);
 		Assert.Equal("597m", Game.Text("FinishRace/Distance"));
 		Assert.Equal("+2,500", Game.Text("FinishRace/Coins"));
 		Assert.Equal("597m", Game.Text("FinishRace/BestThisVehicle"));

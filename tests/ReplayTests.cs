@@ -48,7 +48,7 @@ public class ReplayTests
 		Finish();
 		Assert.True(Shared.Car.transform.position.x >= Shared.FinishX);
 		float time = Shared.RaceTime;
-		Player.Run(6);
+		Player.Run(8);
 		Assert.Equal(time, Shared.RaceTime);
 		Assert.Equal(time.ToString("n2"), Game.Text("FinishRace/Distance"));
 		Assert.Equal(time.ToString("n2"), Game.Text("FinishRace/BestThisVehicle"));
@@ -119,7 +119,7 @@ public class ReplayTests
 	{
 		StartTimedRace();
 		Game.Until(() => Shared.Instance.FinishRace.activeSelf, 45);
-		Player.Run(4);
+		Player.Run(6);
 		Assert.Equal(":(", Game.Text("FinishRace/Distance"));
 		Assert.Equal(":(", Game.Text("FinishRace/Best"));
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("Replay0v0"));

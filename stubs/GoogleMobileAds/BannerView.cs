@@ -6,9 +6,7 @@ namespace GoogleMobileAds.Api
 
 	public sealed class AdSize
 	{
-		public static readonly AdSize Banner = new AdSize(320, 50);
-		public readonly int Width, Height;
-		public AdSize(int width, int height) { Width = width; Height = height; }
+		public static readonly AdSize Banner = new AdSize();
 	}
 
 	public sealed class AdRequest
@@ -23,13 +21,8 @@ namespace GoogleMobileAds.Api
 	{
 		/// <summary>Whether a banner shows now.</summary>
 		public static bool Showing { get; private set; }
-		public readonly string AdUnitId;
-		public readonly AdSize Size;
-		public readonly AdPosition Position;
-		public bool Loaded { get; private set; }
-
-		public BannerView(string adUnitId, AdSize size, AdPosition position) { AdUnitId = adUnitId; Size = size; Position = position; }
-		public void LoadAd(AdRequest request) { Loaded = true; }
+		public BannerView(string adUnitId, AdSize size, AdPosition position) { }
+		public void LoadAd(AdRequest request) { }
 		public void Show() { Showing = true; }
 		public void Hide() { Showing = false; }
 	}

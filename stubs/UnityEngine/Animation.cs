@@ -104,8 +104,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool isPlaying { get { return m_Playing != null; } }
-
 		internal static void Step(bool physics)
 		{
 			foreach (Animation a in Player.s_Components.OfType<Animation>().ToArray())

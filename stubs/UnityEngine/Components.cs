@@ -8,7 +8,6 @@ namespace UnityEngine
 	public sealed class Camera : Behaviour
 	{
 		public float orthographicSize = 5f;
-		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		/// <summary>Screen z is the distance in front of the camera.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -26,11 +25,8 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class Sprite : Object { }
-
 	public sealed class SpriteRenderer : Component
 	{
-		public Sprite sprite;
 		public Color color = Color.white;
 		public int sortingLayerID;
 		public int sortingOrder;
@@ -42,7 +38,6 @@ namespace UnityEngine
 	{
 		public string text = string.Empty;
 		public Color color = Color.white;
-		public Font font;
 	}
 
 	public sealed class AudioClip : Object
@@ -54,7 +49,6 @@ namespace UnityEngine
 	public sealed class AudioSource : Behaviour
 	{
 		public static readonly List<string> Played = new List<string>();
-		public AudioClip clip;
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool mute;

@@ -109,7 +109,6 @@ namespace UnityEngine
 		/// <summary>The other object's collider.</summary>
 		public Collider2D collider { get; internal set; }
 		public Vector2 relativeVelocity { get; internal set; }
-		public GameObject gameObject { get { return collider.gameObject; } }
 	}
 
 	public struct JointMotor2D
@@ -122,8 +121,6 @@ namespace UnityEngine
 	public struct JointSuspension2D
 	{
 		public float dampingRatio;
-		public float frequency;
-		public float angle;
 	}
 
 	public sealed class WheelJoint2D : Behaviour

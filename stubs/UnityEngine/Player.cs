@@ -42,6 +42,7 @@ namespace UnityEngine
 			s_Components.Clear();
 			s_Coroutines.Clear();
 			s_Destroys.Clear();
+			s_LoadLevel = -1;
 			Physics2D.s_Contacts.Clear();
 			AudioSource.Played.Clear();
 			Input.Clear();
@@ -62,7 +63,6 @@ namespace UnityEngine
 					DestroyNow(o);
 			int first = s_Objects.Count;
 			s_Deferred++;
-			Application.loadedLevel = index;
 			Application.loadedLevelName = s_Scenes[index].Key;
 			try
 			{
@@ -244,7 +244,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
 		/// <summary>At the end of the frame, destroys what DontDestroyOnLoad did not keep and builds the scene.</summary>
 		public static void LoadLevel(int index) { Player.LoadLevel(index); }
