@@ -189,14 +189,13 @@ namespace UnityEngine
 				}
 
 			Collider2D[] all = Colliders();
+			Bounds[] bounds = all.Select(c => c.bounds).ToArray();
+			bool[] carried = all.Select(c => (bool)c.attachedRigidbody).ToArray();
 			HashSet<(Collider2D, Collider2D)> now = new HashSet<(Collider2D, Collider2D)>();
 			for (int i = 0; i < all.Length; i++)
 				for (int k = i + 1; k < all.Length; k++)
-				{
-					Collider2D a = all[i], b = all[k];
-					if ((a.attachedRigidbody || b.attachedRigidbody) && a.transform.root != b.transform.root && Overlap(a.bounds, b.bounds))
-						now.Add((a, b));
-				}
+					if ((carried[i] || carried[k]) && Overlap(bounds[i], bounds[k]) && all[i].transform.root != all[k].transform.root)
+						now.Add((all[i], all[k]));
 			foreach ((Collider2D a, Collider2D b) in now.Where(p => !s_Contacts.Contains(p)).ToArray())
 				Send(a, b, "Enter");
 			foreach ((Collider2D a, Collider2D b) in s_Contacts.Where(p => !now.Contains(p)).ToArray())
