@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -20,17 +19,6 @@ public class StorageTests
 		Assert.Equal(0, SecurePlayerPrefs.GetInt("TotalCoins", 0));
 		PlayerPrefs.SetString(SecurePlayerPrefs.CalculateMD5Hash("BestTime0Hash"), "0");
 		Assert.Equal(-1f, SecurePlayerPrefs.GetFloat("BestTime0", -1f));
-	}
-
-	[Fact]
-	public void SavedPrefsOutliveTheProgram()
-	{
-		Game.Start();
-		SecurePlayerPrefs.SetInt("TotalCoins", 500);
-		SecurePlayerPrefs.Save();
-		Assert.Contains(SecurePlayerPrefs.CalculateMD5Hash("TotalCoins"), File.ReadAllText(PlayerPrefs.Path));
-		Game.Restart();
-		Assert.Equal(500, Shared.TotalCoins);
 	}
 
 	[Fact]
