@@ -156,9 +156,12 @@ namespace UnityEngine
 		{
 			HashSet<GameObject> hit = new HashSet<GameObject>();
 			foreach (Camera cam in Player.s_Components.OfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray())
+			{
+				Vector2 point = cam.ScreenToWorldPoint(Input.mousePosition);
 				foreach (Collider2D c in Colliders())
-					if (c.OverlapPoint(cam.ScreenToWorldPoint(Input.mousePosition)) && hit.Add(c.gameObject))
+					if (c.OverlapPoint(point) && hit.Add(c.gameObject))
 						c.gameObject.SendMessage("OnMouseDown");
+			}
 		}
 
 		/// <summary>Motors turn their wheels, turning wheels on solid ground roll their car, bodies move
