@@ -61,8 +61,9 @@ public class OptionsTests
 		Assert.True(Shared.Car.transform.position.x < 1);
 		Game.Run("hold Gas 2", "button Fire2", "button Jump");
 		Assert.True(Shared.Car.transform.position.x < 1 && Game.Active("Game"));
+		GameObject body = Shared.Car.gameObject;
 		Game.Run("button Fire2", "tap QuitRace");
-		Assert.True(Game.Active("Menu") && !Game.Active("Game") && !Options.activeSelf);
+		Assert.True(Game.Active("Menu") && !Game.Active("Game") && !Options.activeSelf && body == null);
 		RaceTests.StartRace();
 		Game.Run("button Fire2", "button Fire2");
 		Assert.True(Game.Active("Menu") && Shared.Car == null);

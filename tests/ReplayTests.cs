@@ -68,6 +68,7 @@ public class ReplayTests
 		Finish();
 		Game.Run("button Fire2", "tap Next", "tap Next");
 		CarReplay ghost = Shared.CarReplay;
+		GameObject body = ghost.gameObject;
 		Assert.NotNull(ghost);
 		Assert.Empty(ghost.GetComponentsInChildren<Collider2D>(true));
 		Assert.Equal(0.3f, ghost.GetComponent<SpriteRenderer>().color.a, 3);
@@ -78,10 +79,15 @@ public class ReplayTests
 
 		Shared.Instance.RestartRace();
 		Player.Step();
-		Assert.True(ghost == null);
+		Assert.True(ghost == null && body == null);
 		Assert.NotNull(Shared.CarReplay);
 		Player.Run(1);
 		Assert.True(Shared.CarReplay.transform.position.x > 1);
+
+		body = Shared.CarReplay.gameObject;
+		Shared.Instance.DoQuitRace();
+		Player.Step();
+		Assert.True(body == null);
 	}
 
 	[Fact]
