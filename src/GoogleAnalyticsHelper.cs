@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
+using System.Globalization;
 
 public sealed class GoogleAnalyticsHelper : MonoBehaviour
 {
@@ -110,7 +111,7 @@ public sealed class GoogleAnalyticsHelper : MonoBehaviour
 	{
 		// Uses local time, so the result is offset from UTC by the device time zone.
 		TimeSpan v_timespan = DateTime.Now.Subtract (
-			      Convert.ToDateTime ("1/1/1970 0:00:00 AM"));
+			      Convert.ToDateTime ("1/1/1970 0:00:00 AM", CultureInfo.InvariantCulture));
 		long v_epocseconds = (((v_timespan.Days * 24) +
 			      v_timespan.Hours) *
 			      60 + v_timespan.Minutes) * 60 +

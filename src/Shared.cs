@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 public class Shared : MonoBehaviour {
@@ -1375,7 +1376,7 @@ public class Shared : MonoBehaviour {
 				SelectVehicleItem item = scroller.Items[i].GetComponent<SelectVehicleItem>();
 				if (item.Lock)
 					item.Lock.SetActive(SecurePlayerPrefs.GetInt("VehicleUnlockedTime" + i, 0) == 0);
-				item.BestTime = float.Parse(info[i*2]);
+				item.BestTime = float.Parse(info[i*2], CultureInfo.InvariantCulture);
 				if (item.BestTime == 0) {
 					item.BestTimeText.text = "No Record Yet";
 				} else {
@@ -1504,7 +1505,7 @@ public class Shared : MonoBehaviour {
 		BinaryWriter bw = new BinaryWriter(ms);
 		ReplayManager.SaveToStream(bw);
 		
-		WWW www = new WWW("http://hrc.example/hrc.php?track=" + SelectTrack.GetComponent<Scroller>().SelectedIndex + "&vehicle=" + SelectVehicle.GetComponent<Scroller>().SelectedIndex + "&time=" + RaceTime + "&initials=" + Initials, ms.ToArray()); 
+		WWW www = new WWW("http://hrc.example/hrc.php?track=" + SelectTrack.GetComponent<Scroller>().SelectedIndex + "&vehicle=" + SelectVehicle.GetComponent<Scroller>().SelectedIndex + "&time=" + RaceTime.ToString(CultureInfo.InvariantCulture) + "&initials=" + Initials, ms.ToArray()); 
 		yield return www;
 		bool failed;
 		try {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -40,9 +41,10 @@ public static class Game
 		return Server;
 	}
 
-	/// <summary>A fresh start on new PlayerPrefs, with these coins.</summary>
+	/// <summary>A fresh start on new PlayerPrefs, with these coins, on a device of no particular locale.</summary>
 	public static void Start(int coins = 0)
 	{
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Player.Quit();
 		PlayerPrefs.Path = Path.GetTempFileName();
 		File.WriteAllText(PlayerPrefs.Path, "{}");

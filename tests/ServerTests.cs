@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -25,6 +26,8 @@ public class ServerTests
 	{
 		Game.NewServer();
 		OpenWorldRecords();
+		// A phone whose locale writes 12,5 for 12.5: the time goes up and comes back as the server writes it.
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		Assert.True(Game.Active("SelectVehicle"));
 		Assert.Equal("No Record Yet", Game.Text("Jeep/BestTime"));
 		Assert.Equal("No Record Yet", Game.Text("Buggy/BestTime"));
@@ -99,6 +102,8 @@ public class ServerTests
 	{
 		GameServer server = Game.NewServer();
 		RaceTests.StartRace();
+		// A phone whose locale has another calendar still sends its hits.
+		CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
 		Shared.Instance.DoQuitRace();
 		Player.Step();
 		Assert.Equal(new[] { "5(ANDROID*startNoAds*0)(0)", "5(ANDROID*StartLevelDistance*1)(0)", "5(ANDROID*StartLevelDistanceVehicle*0)(0)",

@@ -2,7 +2,6 @@
 // frame at a fixed step, with Time, Input, Screen, Application, Resources and PlayerPrefs.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -33,7 +32,6 @@ namespace UnityEngine
 		/// <summary>Clears the world, time and input, reads PlayerPrefs from its file and loads scene 0.</summary>
 		public static void Start()
 		{
-			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			foreach (GameObject o in s_Objects.ToArray())
 				o.m_Destroyed = true;
 			foreach (Component c in s_Components)
