@@ -54,7 +54,7 @@ public sealed class GoogleAnalyticsHelper : MonoBehaviour
 			sc + "utmccn" + eq + "(direct)" +
 				sc + "utmcmd" + eq + "(none)" +
 				WWW.EscapeURL(";");
-		string utmcpram3 = rand + "." + epoch_time + "2.2.2." +
+		string utmcpram3 = rand + "." + epoch_time + ".2.2." +
 				utmcpram2;
 		// An empty page name falls back to the loaded scene name.
 		if (page.Length == 0) {
