@@ -40,9 +40,9 @@ public class Car : MonoBehaviour
 	private const float MaxDamp = 1;
 	
 	/// <summary>
-	/// Starts at the decrease rate. Awake raises it with EngineLevel.
+	/// Starts at the minimum. Awake raises it with EngineLevel.
 	/// </summary>
-	private float RPMIncreaseRate = RPMDecreaseRate;
+	private float RPMIncreaseRate = MinRPMIncreaseRate;
 	
 	public bool Accelerate;
 	public bool Brake;
@@ -94,7 +94,7 @@ public class Car : MonoBehaviour
 		
 		// Levels are divided by 10, so level 10 reaches the maximum. For example, EngineLevel 5
 		// gives 12000 rpm/s. Lerp clamps above 10.
-		RPMIncreaseRate = Mathf.Lerp(RPMDecreaseRate, MaxRPMIncreaseRate, Shared.EngineLevel / 10f);
+		RPMIncreaseRate = Mathf.Lerp(MinRPMIncreaseRate, MaxRPMIncreaseRate, Shared.EngineLevel / 10f);
 		float damp = Mathf.Lerp(MinDamp, MaxDamp, Shared.SuspensionLevel / 10f);
 		WheelJoint2D[] joints = GetComponents<WheelJoint2D>();
 		for (int a = 0; a < joints.Length; a++)
@@ -163,7 +163,7 @@ public class Car : MonoBehaviour
 		float rpmSpan = (MaxRPM - MinRPM);
 		float EngineSoundVolume = ((avgRPM - MinRPM) / rpmSpan);
 		// Pitch goes from 0.3 at MinRPM to 0.7 at MaxRPM.
-		Shared.Instance.Engine.pitch = Mathf.Lerp(MinDamp, 0.7f, EngineSoundVolume);
+		Shared.Instance.Engine.pitch = Mathf.Lerp(0.3f, 0.7f, EngineSoundVolume);
 
 		Vector3 needleAngle = Shared.Instance.RPMNeedle.localEulerAngles;
 		// 3500 rpm points straight up, at about 22 rpm per degree: 6200 gives -122°. The needle
