@@ -18,10 +18,10 @@ public class Shared : MonoBehaviour {
 
 	public static Shared Instance;
 	
-	public int CoinsPerCoin { get { return AdsEnabled ? MetersPerLevel : 100; } }
+	public int CoinsPerCoin { get { return AdsEnabled ? 200 : 100; } }
 	public int CoinsPerBigAir { get { return AdsEnabled ? 500 : 250; } }
 	public int CoinsPerFlip { get { return AdsEnabled ? 1000 : 500; } }
-	public int CoinsPerLevel { get { return AdsEnabled ? UpgradeCost : 2500; } }
+	public int CoinsPerLevel { get { return AdsEnabled ? 5000 : 2500; } }
 	public GameObject Options;							// Reference to toggle this on/off
 	public GameObject FinishRace;						// Reference to toggle this on/off
 	public GameObject UICamera;							// Reference to toggle this on/off
@@ -715,7 +715,7 @@ public class Shared : MonoBehaviour {
 		SpriteRenderer[] renderers = displayCar.GetComponentsInChildren<SpriteRenderer>();
 		foreach (SpriteRenderer renderer in renderers) {
 			renderer.sortingLayerID = 0;
-			renderer.sortingOrder += MaxUpgradeLevel;
+			renderer.sortingOrder += 10;
 			Vector3 pos = renderer.transform.localPosition;
 			pos.z = 0;
 			renderer.transform.localPosition = pos;
