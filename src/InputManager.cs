@@ -37,12 +37,12 @@ public class InputManager : MonoBehaviour {
 		}
 
 		float vert = Input.GetAxis("Vertical");
-		float hotz = Input.GetAxis("Horizontal");
+		float horz = Input.GetAxis("Horizontal");
 		// Keys or stick can only add to touch input here; positive input on either axis means gas,
 		// and gas wins over brake.
-		if(vert > 0 || hotz > 0){
+		if(vert > 0 || horz > 0){
 			gas = true;
-		} else if(vert < 0 || hotz < 0){
+		} else if(vert < 0 || horz < 0){
 			brake = true;
 		}
 
