@@ -104,7 +104,7 @@ public sealed class GoogleAnalyticsHelper : MonoBehaviour
 		"http://www.google-analytics.com/__utm.gif?" +
 			string.Join ("&", (string[]) parms.ToArray (typeof(string)));
 		// Request is fired and not awaited; the response is ignored.
-		WWW v_www = new WWW (v_url);
+		new WWW (v_url);
 	}
 
 	static long GetEpochTime ()

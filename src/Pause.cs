@@ -6,7 +6,7 @@ public class Pause : MonoBehaviour {
 	void Update () {
 		// Orthographic size is 8 divided by aspect, so the view width stays 16 units on any
 		// screen.
-		float ratio = (float)Screen.width / (float)Screen.height;
+		float ratio = (float)Screen.width / Screen.height;
 		if(ratio < 1) {
 			GetComponent<Camera>().orthographicSize = 8/ ratio;
 		} else {

@@ -184,8 +184,7 @@ public class ReplayManager : MonoBehaviour {
 		if(b64 == string.Empty){
 			throw new Exception("No replay");
 		}
-		MemoryStream ms = new MemoryStream(Convert.FromBase64String(b64));
-		return ms;
+		return new MemoryStream(Convert.FromBase64String(b64));
 	}
 
 	public static void AddReplayClip(CarReplay car, MemoryStream ms){

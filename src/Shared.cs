@@ -460,8 +460,6 @@ public class Shared : MonoBehaviour {
 					PlayCamera();
 					LevelCompleteTime = Time.time;
 
-					nextMeters = MetersPerLevel * Level;
-
 					if (AdsEnabled) {
 						GoogleAnalyticsHelper.LogEvent("HillRacing", GACategory, "levelcompletedWithAds", CurrentLevel + "-" + (Level - 1), 0);
 					} else {
